@@ -9,7 +9,6 @@ namespace DshDesktop
 {
     internal static class Program
     {
-        // Entry / main frame
         [STAThread]
         private static void Main(string[] args)
         {
