@@ -79,7 +79,7 @@ namespace DshDesktop
                         }
                     };
 
-                    EventHandler<object> titleHandler = delegate(object s, object e)
+                    web.CoreWebView2.DocumentTitleChanged += delegate(object s, object e)
                     {
                         try
                         {
@@ -91,7 +91,6 @@ namespace DshDesktop
                         }
                         catch { }
                     };
-                    web.CoreWebView2.DocumentTitleChanged += titleHandler;
 
                     web.Source = new Uri(url);
                 }
