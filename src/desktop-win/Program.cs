@@ -70,7 +70,7 @@ namespace DshDesktop
                     {
                         Uri uri;
                         if (Uri.TryCreate(e.Uri, UriKind.Absolute, out uri)
-                            && (uri.Scheme == "http" || uri.Scheme == "https"))
+                            && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                         {
                             if (uri.Host != "127.0.0.1" && uri.Host != "localhost")
                             {
